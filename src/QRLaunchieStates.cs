@@ -1,0 +1,19 @@
+/// <summary>
+/// Update flow states of the launcher.
+/// </summary>
+public enum QRLaunchieStates
+{
+	INITIALIZING,
+	CHECKING_LAUNCHER,
+	CHECKING_GAME,
+	LAUNCHER_OUTDATED,
+	GAME_OUTDATED,
+	DOWNLOADING,
+	CAN_EXTRACT,
+	EXTRACTING,
+	CAN_FINISH,
+	FINISHING,
+	CAN_LAUNCH_GAME,
+	CAN_RESTART,
+	ERROR,
+}
