@@ -5,7 +5,9 @@ using System.Threading;
 using Launchie;
 using System;
 using System.Collections.Generic;
+using GAS.GameIndependent.Shared.Utility;
 
+namespace LaunchieControllerNmsp {
 /// This is the Controller for Launchie
 public class LaunchieController : MonoBehaviour
 {
@@ -235,6 +237,8 @@ public class LaunchieController : MonoBehaviour
 		Directory.SetCurrentDirectory (di.Parent.FullName);
 
 		// Initialize
+		launcherPatchUrl = GASCommandLine.GetOption (LauncherUrlParameter, launcherPatchUrl);
+		gamePatchUrl = GASCommandLine.GetOption (GameUrlParameter, gamePatchUrl);
 		UnityEngine.Debug.Log ("Launcher Version: " + launcherVersion);
 		UnityEngine.Debug.Log ("Using launcher patch URL: " + launcherPatchUrl);
 		UnityEngine.Debug.Log ("Using game patch URL: " + gamePatchUrl);
@@ -754,4 +758,5 @@ public class LaunchieController : MonoBehaviour
 			process.Start();
 		}
 	}
+}
 }

@@ -34,9 +34,10 @@ public class SizeTester
 		{
 			HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(_url));
 			HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-			response.Close();
-			// ContentLength is -1 when the server sends no length, and that is stored as is.
+			// ContentLength is -1 when the server sends no length, and that is stored as is. It is
+			// read before Close, which disposes the response.
 			double fileSize = Convert.ToDouble(response.ContentLength);
+			response.Close();
 			if(updatePathDict != null)
 			{
 				// Locks on the dictionary itself; other threads reading it need the same lock.

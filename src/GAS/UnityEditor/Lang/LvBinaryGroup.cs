@@ -21,7 +21,10 @@ namespace GAS.UnityEditor.Lang
 		public LvBinaryGroup(byte[] data) {
 			if (data.Length < 4)
 				throw new Exception("Invalid byte array passed to binary group");
-			this.data = new MemoryStream(data);
+			// Copied into an expandable stream, so records can be added and the data written back.
+			this.data = new MemoryStream();
+			this.data.Write(data, 0, data.Length);
+			this.data.Position = 0;
 			count = ReadInt();
 			pointer = 0;
 		}

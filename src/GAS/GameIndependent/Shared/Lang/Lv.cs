@@ -521,6 +521,8 @@ namespace GAS.GameIndependent.Shared.Lang
 		/// <param name="name">The variable to remove</param>
 		public static void ClearGlobalVar(string name)
 		{
+			if (ImportAllKeysToUpper)
+				name = name.ToUpper();
 			if (globals.ContainsKey(name))
 				globals.Remove(name);
 		}
@@ -669,9 +671,13 @@ namespace GAS.GameIndependent.Shared.Lang
 				allById.Remove(lang);
 			if (allByName.ContainsKey(lang))
 				allByName.Remove(lang);
-			// groups is keyed by group name first, so this check uses the language as a group key.
-			if (groups.ContainsKey(lang))
-				groups.Remove(lang);
+			// groups is keyed by group name first, so the language is dropped from each group.
+			foreach (string group in new List<string>(groups.Keys))
+			{
+				groups[group].Remove(lang);
+				if (groups[group].Count <= 0)
+					groups.Remove(group);
+			}
 			if (importedLangs.Contains(lang))
 				importedLangs.Remove(lang);
 		}
@@ -752,7 +758,7 @@ namespace GAS.GameIndependent.Shared.Lang
 						throw ex;
 				}
 			}
-
+			importedLangs.Add(lang);
 		}
 
 		/// <summary>

@@ -74,9 +74,8 @@ namespace GAS.GameIndependent.Shared.Serialisation
 				throw new Exception("byte array must not be emty or null");
 			}
 			int length = b[start];
-			// The size check is measured from the start of the whole array, so it only holds when
-			// start is 0 and nothing follows the data.
-			if ((b.Length-1) / 4 != length || (b.Length-1) % 4 != 0) {
+			// The size check is measured from start, so nothing may follow the data.
+			if ((b.Length-start-1) / 4 != length || (b.Length-start-1) % 4 != 0) {
 				throw new Exception("byte array has invalid size");
 			}
 			float[] result = new float[length];
@@ -152,9 +151,8 @@ namespace GAS.GameIndependent.Shared.Serialisation
 			int count=start + 1;
 			for (int i= 0; i < length; i++) {
 				int len = BitConverter.ToInt32(b, count);
-				// AsString reads at count, the outer length field, so each string is read together
-				// with the 4 bytes that follow it.
-				result[i] = ByteConverter.AsString(b, count);
+				// AsString reads the inner length field, just past the outer one.
+				result[i] = ByteConverter.AsString(b, count + 4);
 				count+= (len + 4);
 			}
 			return length;
