@@ -143,6 +143,14 @@ public class LauncherTests
 		return install;
 	}
 
+	/// <summary>The text of the mark a started program leaves, once it is there.</summary>
+	static string Started(string install, string mark)
+	{
+		for (int i = 0; i < 100 && !File.Exists(Path.Combine(install, mark)); i++)
+			Thread.Sleep(50);
+		return File.ReadAllText(Path.Combine(install, mark));
+	}
+
 	// L1
 	[Fact]
 	public void FirstInstallEndsOnPlay()
@@ -195,9 +203,7 @@ public class LauncherTests
 		run.WaitFor(Play);
 		run.Type("Return");
 		Assert.True(run.Exited());
-		for (int i = 0; i < 100 && !File.Exists(Path.Combine(install, "played")); i++)
-			Thread.Sleep(50);
-		Assert.Equal("2", File.ReadAllText(Path.Combine(install, "played")).Trim());
+		Assert.Equal("2", Started(install, "played").Trim());
 	}
 
 	// L5
@@ -210,9 +216,7 @@ public class LauncherTests
 		string install = Installed(2);
 		using (LauncherRun run = new LauncherRun(install, server.Url))
 			Assert.True(run.Exited());
-		for (int i = 0; i < 100 && !File.Exists(Path.Combine(install, "restarted")); i++)
-			Thread.Sleep(50);
-		Assert.True(File.Exists(Path.Combine(install, "restarted")));
+		Started(install, "restarted");
 		Assert.Contains("dotnet", File.ReadAllText(Path.Combine(install, "Launcher.old")));
 		Assert.False(Directory.Exists(Path.Combine(install, "__patch")));
 

@@ -2,6 +2,7 @@
 // components and a transform, and the messages the engine sends to scripts.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -243,10 +244,7 @@ namespace UnityEngine
 			get
 			{
 				lock (GameObject.all)
-					foreach (GameObject go in GameObject.all)
-						if (go.GetComponent<Camera>() != null)
-							return go.GetComponent<Camera>();
-				return null;
+					return GameObject.all.Select(go => go.GetComponent<Camera>()).FirstOrDefault(c => c != null);
 			}
 		}
 
