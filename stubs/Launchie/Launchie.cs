@@ -15,6 +15,7 @@ namespace Launchie
 	public class Launchie
 	{
 		const string PatchDir = "__patch";
+		static readonly string PatchZip = Path.Combine(PatchDir, "patch.zip");
 		static readonly HttpClient http = new HttpClient();
 
 		readonly string url;
@@ -79,7 +80,7 @@ namespace Launchie
 					response.EnsureSuccessStatusCode();
 					long total = response.Content.Headers.ContentLength ?? -1;
 					using (Stream input = response.Content.ReadAsStream())
-					using (FileStream output = File.Create(Path.Combine(PatchDir, "patch.zip")))
+					using (FileStream output = File.Create(PatchZip))
 					{
 						byte[] buffer = new byte[81920];
 						long done = 0;
@@ -108,14 +109,12 @@ namespace Launchie
 		{
 			try
 			{
-				string zip = Path.Combine(PatchDir, "patch.zip");
-				using (ZipArchive archive = ZipFile.OpenRead(zip))
+				using (ZipArchive archive = ZipFile.OpenRead(PatchZip))
 				{
-					string root = Path.GetFullPath(PatchDir);
 					int n = 0;
 					foreach (ZipArchiveEntry entry in archive.Entries)
 					{
-						string target = Path.GetFullPath(Path.Combine(root, entry.FullName));
+						string target = Path.Combine(PatchDir, entry.FullName);
 						if (entry.FullName.EndsWith("/"))
 							Directory.CreateDirectory(target);
 						else
@@ -126,7 +125,7 @@ namespace Launchie
 						Progress(100.0 * ++n / archive.Entries.Count);
 					}
 				}
-				File.Delete(zip);
+				File.Delete(PatchZip);
 			}
 			catch (Exception ex)
 			{
