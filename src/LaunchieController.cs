@@ -243,7 +243,9 @@ public class LaunchieController : MonoBehaviour
 		UnityEngine.Debug.Log ("Using launcher patch URL: " + launcherPatchUrl);
 		UnityEngine.Debug.Log ("Using game patch URL: " + gamePatchUrl);
 		Cleanup ();
-		ChangeToState(QRLaunchieStates.INITIALIZING);
+		// Cleanup may have swapped in a new launcher and asked for the restart.
+		if (!wasLauncherUpdate)
+			ChangeToState(QRLaunchieStates.INITIALIZING);
 	}
 	
 	/// <summary>
@@ -471,6 +473,7 @@ public class LaunchieController : MonoBehaviour
 		}
 		else if (checkState == 0) {
 			_l = new Launchie.Launchie(gamePatchUrl, EmptyGameVersion);
+			_l.setOnError(new OnError(OnError));
 			_l.ForceCheck();
 			RebuildUpdatePath(EmptyGameVersion, true);
 			string newestVersionForEmpty = EmptyGameVersion;
@@ -501,7 +504,7 @@ public class LaunchieController : MonoBehaviour
 	private string GetVersionNumber(string versionIdentifier) {
 		if (string.IsNullOrEmpty (versionIdentifier)) return string.Empty;
 		int hyphenPos = versionIdentifier.LastIndexOf ('-');
-		if (versionIdentifier.Contains ("-p"))
+		if (hyphenPos >= 0 && versionIdentifier.LastIndexOf ("-p") == hyphenPos)
 			hyphenPos += 2;
 		return versionIdentifier.Substring (hyphenPos + 1);
 	}
@@ -687,6 +690,8 @@ public class LaunchieController : MonoBehaviour
 					wasLauncherUpdate = true;
 					break;
 				case QRLaunchieStates.GAME_OUTDATED:
+					// StartPatchDownload checks launchieState, which is otherwise set after this switch.
+					launchieState = pendingState;
 					if(didStartPatching)
 						StartPatchDownload();
 					break;

@@ -157,7 +157,7 @@ public class QRLaunchieGUI : MonoBehaviour {
 		string webUrl = GetWebURL();
 		// When navigation leaves the current language page, URLs not listed in any LangToUrl go to
 		// the system browser. The view is then pointed back at the language page.
-		if (string.IsNullOrEmpty(tmpUrl) || !url.Equals(webUrl)) {
+		if (string.IsNullOrEmpty(tmpUrl) || !tmpUrl.Equals(webUrl)) {
 			// if yes, open it in external browser
 			bool openExternalURL = true;
 			foreach(LangToUrl tmpLangToUrl in langToUrls) {

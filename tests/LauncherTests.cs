@@ -8,6 +8,8 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text.RegularExpressions;
 using System.Threading;
+using LaunchieControllerNmsp;
+using UnityEngine;
 using Xunit;
 
 /// <summary>A temporary patch tree served by python3's http.server on loopback.</summary>
@@ -180,6 +182,37 @@ public class LauncherTests
 		Assert.Equal("3-release", File.ReadAllLines(Path.Combine(install, "gameVersion.txt"))[1]);
 	}
 
+	// L2 on the engine, with no GUI: once patching has started, the controller goes on to the next patch itself.
+	[Fact]
+	public void ControllerContinuesTheChainByItself()
+	{
+		using PatchServer server = new PatchServer();
+		server.AddPatch("game", "Game-1", "Game-2", Game(2));
+		server.AddPatch("game", "Game-2", "Game-3", Game(3));
+		server.AddPatch("game", "unknown", "Game-3", Game(3));
+		string folder = Directory.GetCurrentDirectory(), dataPath = Application.dataPath;
+		Application.dataPath = Path.Combine(Installed(1), "Launcher_Data");
+		LaunchieController launchie = new GameObject("Launchie").AddComponent<LaunchieController>();
+		launchie.launcherPatchUrl = server.Url + "/launcher";
+		launchie.gamePatchUrl = server.Url + "/game";
+		try
+		{
+			for (DateTime end = DateTime.Now.AddSeconds(60); launchie.State != QRLaunchieStates.CAN_LAUNCH_GAME && DateTime.Now < end; Thread.Sleep(10))
+			{
+				Application.Frame();
+				if (launchie.State == QRLaunchieStates.GAME_OUTDATED && launchie.GameVersion == "Game-1")
+					launchie.StartPatchDownload();
+			}
+			Assert.Equal("Game-3", launchie.GameVersion);
+		}
+		finally
+		{
+			launchie.enabled = false;
+			Application.dataPath = dataPath;
+			Directory.SetCurrentDirectory(folder);
+		}
+	}
+
 	// L3
 	[Fact]
 	public void UnsupportedVersionInstallsFromScratch()
@@ -190,6 +223,13 @@ public class LauncherTests
 		using LauncherRun run = new LauncherRun(Installed(7), server.Url);
 		int line = run.WaitFor("Launcher 1.0, game 7");
 		run.WaitFor(line, Play, "game 2");
+
+		// "Game-p2-113": the build number is 113, not the 3 left after the marker's length.
+		server.AddPatch("game", "unknown", "Game-p2-123", Game(123));
+		string marked = Installed(113);
+		File.WriteAllText(Path.Combine(marked, "gameVersion.txt"), "Game\n113-release\nbuilt for the tests\nGame-p2.exe\n");
+		using LauncherRun markedRun = new LauncherRun(marked, server.Url);
+		markedRun.WaitFor(Play, "game 123");
 	}
 
 	// L4
@@ -224,6 +264,15 @@ public class LauncherTests
 		using LauncherRun next = new LauncherRun(install, server.Url);
 		next.WaitFor(Play);
 		Assert.False(File.Exists(Path.Combine(install, "Launcher.old")));
+
+		// A newer Launcher.exe left in __patch/ is swapped in at start, and that one is started.
+		string leftover = Installed(2);
+		Directory.CreateDirectory(Path.Combine(leftover, "__patch"));
+		File.WriteAllText(Path.Combine(leftover, "__patch", "Launcher.exe"), "#!/bin/sh\ntouch \"$(dirname \"$0\")/restarted\"\n");
+		File.SetUnixFileMode(Path.Combine(leftover, "__patch", "Launcher.exe"), (UnixFileMode)Convert.ToInt32("755", 8));
+		using (LauncherRun swapping = new LauncherRun(leftover, server.Url))
+			Assert.True(swapping.Exited());
+		Started(leftover, "restarted");
 	}
 
 	// L6
@@ -236,6 +285,13 @@ public class LauncherTests
 		listener.Stop();
 		using LauncherRun run = new LauncherRun(LauncherRun.NewInstall(), "http://127.0.0.1:" + port);
 		run.WaitFor("Error: Connection error. Cannot read from server.", "button: Error (disabled)");
+
+		// A failed download from scratch shows its error too.
+		using PatchServer server = new PatchServer();
+		server.AddPatch("game", "unknown", "Game-2", Game(2));
+		File.Delete(Path.Combine(server.Root, "game", "unknown_Game-2", "patch.zip"));
+		using LauncherRun scratch = new LauncherRun(Installed(7), server.Url);
+		scratch.WaitFor("Error: Response status code does not indicate success: 404", "button: Error (disabled)");
 	}
 
 	// L7
@@ -265,8 +321,13 @@ public class LauncherTests
 		server.AddPatch("game", "unknown", "Game-2", Game(2));
 		using LauncherRun run = new LauncherRun(Installed(2), server.Url);
 		run.WaitFor(Play);
+		run.Type("http://127.0.0.1:8000/news/en.html\0\0");
 		run.Type("https://example.org/forum");
-		int line = run.WaitFor("system browser: https://example.org/forum");
+		int own = run.WaitFor("web view shows http://127.0.0.1:8000/news/en.html\0");
+		int line = run.WaitFor(own, "system browser: https://example.org/forum");
 		run.WaitFor(line, "web view shows http://127.0.0.1:8000/news/en.html");
+		// The view's own page, with the trailing nulls the view sends, is not loaded again.
+		lock (run.Lines)
+			Assert.DoesNotContain("web view shows http://127.0.0.1:8000/news/en.html", run.Lines.GetRange(own, line - own));
 	}
 }

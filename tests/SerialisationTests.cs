@@ -22,10 +22,11 @@ public class SerialisationTests
 	}
 
 	[Fact]
-	public void LvAndUnknownTypesAreRefused()
+	public void LvUnknownTypesAndOverlongStringsAreRefused()
 	{
 		Assert.Throws<Exception>(() => Serialiser.Serialise(new List<object> { Lv.Get("LV_ANY") }));
 		Assert.Throws<InvalidOperationException>(() => Serialiser.Serialise(new List<object> { DateTime.Now }));
+		Assert.Throws<ArgumentException>(() => Serialiser.Serialise(new string('x', 65536)));
 	}
 
 	[Fact]
@@ -34,6 +35,9 @@ public class SerialisationTests
 		byte[] bytes = Serialiser.Serialise(new int[] { 1, 2 });
 		bytes[1] = 200;
 		Assert.Throws<InvalidOperationException>(() => Serialiser.Deserialise(bytes));
+
+		byte[] list = Serialiser.Serialise(new List<object> { null });
+		Assert.Throws<EndOfStreamException>(() => Serialiser.Deserialise(list[..^1]));
 	}
 
 	// G7

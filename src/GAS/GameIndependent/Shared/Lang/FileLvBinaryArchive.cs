@@ -107,7 +107,7 @@ namespace GAS.GameIndependent.Shared.Lang
         {
             string filename = System.IO.Path.Combine(System.IO.Path.Combine(dir, lang), group + "." + Extension);
 
-            FileStream fs = new FileStream(filename, FileMode.Open);
+            using FileStream fs = new FileStream(filename, FileMode.Open);
             // Files must fit in int.MaxValue bytes.
             int lenin = (int)fs.Length;
             byte[] data = new byte[lenin];
@@ -137,7 +137,7 @@ namespace GAS.GameIndependent.Shared.Lang
             string filename = System.IO.Path.Combine(dir, group + "." + Extension);
 
             // FileMode.Create truncates any existing file.
-            FileStream fs = new FileStream(filename, FileMode.Create);
+            using FileStream fs = new FileStream(filename, FileMode.Create);
 
             byte[] data = archive[lang][group];
 

@@ -137,13 +137,15 @@ namespace GAS.GameIndependent.Shared.Serialisation
 		}
 
 		/// <summary>
-		/// Steps back by one even at end of stream, where nothing was read, so the position moves
-		/// back there.
+		/// Throws at end of stream, where there is no byte to peek, so a reader looking for a
+		/// terminator stops there.
 		/// </summary>
 		public byte PeekByte() {
-			byte b = (byte)data.ReadByte();
+			int b = data.ReadByte();
+			if (b < 0)
+				throw new EndOfStreamException("No byte left to peek");
 			data.Position--;
-			return b;
+			return (byte)b;
 		}
 		
 		public byte[] ReadBytes(int size) {
@@ -297,7 +299,9 @@ namespace GAS.GameIndependent.Shared.Serialisation
 
 		public void WriteShort(string s) {
 			byte[] stringBytes = Encoding.UTF8.GetBytes(s);
-			// The cast truncates lengths above 65535 without error, which makes the prefix wrong.
+			// The length must fit the 2-byte prefix, as in ByteConverter.ToBytesShortLength.
+			if (stringBytes.Length > ushort.MaxValue)
+				throw new ArgumentException("String too long for short serialisation");
 			data.Write(BitConverter.GetBytes((UInt16)stringBytes.Length), 0, 2);
 			data.Write(stringBytes, 0, stringBytes.Length);
 		}
