@@ -14,26 +14,26 @@ namespace GAS.GameIndependent.Shared.Serialisation
 			if (!addLengthInt) {
 				return Encoding.UTF8.GetBytes(s);
 			} else {
-				byte[] withSerFeat = Encoding.UTF8.GetBytes(s);
-				byte[] result = new byte[withSerFeat.Length + 4];
-				Array.Copy(BitConverter.GetBytes(withSerFeat.Length), result, 4);
-				Array.Copy(withSerFeat, 0, result, 4, withSerFeat.Length);
+				byte[] stringBytes = Encoding.UTF8.GetBytes(s);
+				byte[] result = new byte[stringBytes.Length + 4];
+				Array.Copy(BitConverter.GetBytes(stringBytes.Length), result, 4);
+				Array.Copy(stringBytes, 0, result, 4, stringBytes.Length);
 				return result;
 			}
 		}
 
 		public static byte[] ToBytesShortLength(string s)
 		{
-			byte[] withSerFeat = Encoding.UTF8.GetBytes(s);
+			byte[] stringBytes = Encoding.UTF8.GetBytes(s);
 			// The length must fit the 2-byte prefix; at most 65535 UTF-8 bytes, which may be fewer
 			// characters.
-			if (withSerFeat.Length > ushort.MaxValue)
+			if (stringBytes.Length > ushort.MaxValue)
 			{
 				throw new ArgumentException("String to long for short serialisation");
 			}
-			byte[] result = new byte[withSerFeat.Length + sizeof(ushort)];
-			Array.Copy(BitConverter.GetBytes((ushort)withSerFeat.Length), result, sizeof(ushort));
-			Array.Copy(withSerFeat, 0, result, sizeof(ushort), withSerFeat.Length);
+			byte[] result = new byte[stringBytes.Length + sizeof(ushort)];
+			Array.Copy(BitConverter.GetBytes((ushort)stringBytes.Length), result, sizeof(ushort));
+			Array.Copy(stringBytes, 0, result, sizeof(ushort), stringBytes.Length);
 			return result;
 		}
 
