@@ -291,7 +291,7 @@ public class QRLaunchieGUI : MonoBehaviour {
 	private void UpdateVersionInfo() {
 		// update version info
 		if (versionInfo != null && launchie != null) {
-			if(launchie.GameVersion.Equals("unknown")) {
+			if(launchie.GameVersion.Equals(LaunchieController.EmptyGameVersion)) {
 				versionInfo.text = CreateLvPhrase("LV_VERSIONINFO_UNKNOWNGAME");
 			} else {
 				versionInfo.text = CreateLvPhrase("LV_VERSIONINFO");
