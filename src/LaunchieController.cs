@@ -604,8 +604,7 @@ public class LaunchieController : MonoBehaviour
 		
 		// We first have to cripple the Launcher.exe (in case of a launcher update)
 		if (wasLauncherUpdate) {
-			DirectoryInfo di = new DirectoryInfo (PatchDirName);
-			FileInfo fi = new FileInfo (Path.Combine (di.Name, GetLauncherExe ()));
+			FileInfo fi = new FileInfo (Path.Combine (PatchDirName, GetLauncherExe ()));
 			if (fi.Exists) {
 				try {
 					CrippleLauncherExe();
