@@ -298,11 +298,8 @@ namespace GAS.GameIndependent.Shared.Serialisation
 		}
 
 		public void WriteShort(string s) {
-			byte[] stringBytes = Encoding.UTF8.GetBytes(s);
-			// The length must fit the 2-byte prefix, as in ByteConverter.ToBytesShortLength.
-			if (stringBytes.Length > ushort.MaxValue)
-				throw new ArgumentException("String too long for short serialisation");
-			data.Write(BitConverter.GetBytes((UInt16)stringBytes.Length), 0, 2);
+			// ToBytesShortLength writes the 2-byte length prefix and refuses lengths it can't hold.
+			byte[] stringBytes = ByteConverter.ToBytesShortLength(s);
 			data.Write(stringBytes, 0, stringBytes.Length);
 		}
 	}
